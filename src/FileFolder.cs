@@ -38,9 +38,7 @@ public class FileFolder : MonoBehaviour
         components.fileButton = GetComponent<Button>();
 
         properties.location = GetComponent<Transform>();
-        // Resting height is read in Awake, 20 units above the start y; e.g. a start y of 100 gives
-        // a close target of 120, so a closed folder settles higher than where it began.
-        properties.originalHeight = properties.location.position.y + 20f;
+        properties.originalHeight = properties.location.position.y;
     }
 
     public void ToggleFileState()
