@@ -688,8 +688,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     private IEnumerator LoadingSceneAsync(string sceneName, bool fadeOut, bool fadeIn, bool useLoading)
     {
-        // Starts transparent, so when fadeOut is false the overlay stays invisible even if it is
-        // enabled later.
+        // Starts transparent, so a fade out rises from clear; a fade in sets it opaque itself.
         components.overlayFadeout.color = new Color(1, 1, 1, 0);
 
         if(fadeOut)
@@ -737,7 +736,7 @@ public class GameManager : MonoBehaviour
         if (fadeIn)
         {
             components.overlayFadeout.enabled = true;
-            SetAlpha(components.overlayFadeout, 1, 0, 0);
+            components.overlayFadeout.color = new Color(1, 1, 1, 1);
             SetAlpha(components.overlayFadeout, 0, tweakables.overlayFadeLengthInSeconds, 0);
             // Same exit rule as the fade-out wait: it depends on UpdatingAlpha writing exactly 0
             // once its time has run out.
