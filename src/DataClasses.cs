@@ -1,0 +1,7 @@
+namespace DataClasses
+{
+    [System.Serializable]
+    public class DialogActor
+    {
+    }
+}
