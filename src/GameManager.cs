@@ -203,9 +203,9 @@ public class GameManager : MonoBehaviour
         Application.Quit();
     }
 
-    public static void SetGameSpeed(float deltaTimeInSeconds)
+    public static void SetGameSpeed(float gameSpeed)
     {
-        Time.timeScale = deltaTimeInSeconds;
+        Time.timeScale = gameSpeed;
         // Scales the physics step with timeScale, so physics steps per second of game time stay
         // the same. Example: a default of 0.02 at speed 0.5 gives 0.01.
         Time.fixedDeltaTime = gameManager.properties.defaultFixedDeltaTime * Time.timeScale;
