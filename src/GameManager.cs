@@ -449,7 +449,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     private void EnforceAspectRatio()
     {
-        float windowaspect = (float)Screen.width / (float)Screen.height;
+        float windowaspect = (float)Screen.width / Screen.height;
         float scaleheight = windowaspect / Properties.defaultAspectRatio;
         // Camera.main is looked up again on each call, because a newly loaded scene brings its own
         // camera.
