@@ -31,13 +31,13 @@ object components = Private(manager, "components");
 SpriteRenderer talking = (SpriteRenderer)Private(components, "overlayTalking");
 SpriteRenderer fade = (SpriteRenderer)Private(components, "overlayFadeout");
 Rect rect = Camera.main.rect;
-Console.WriteLine($"1. Boot: 1080x2400 window, camera rect x {rect.x:0.###} y {rect.y:0.###} width {rect.width:0.###} height {rect.height:0.###}; "
+Console.WriteLine($"Boot: 1080x2400 window, camera rect x {rect.x:0.###} y {rect.y:0.###} width {rect.width:0.###} height {rect.height:0.###}; "
     + $"target frame rate {Application.targetFrameRate}; overlays {(talking != null && fade != null ? "made" : "missing")}, the fade one on \"{fade.sortingLayerName}\"");
 
-// 2. Scene loading, asked for while the game is paused.
+// Scene loading, asked for while the game is paused.
 GameManager.SetGameSpeed(0);
 GameManager.LoadScene("Level1", true, true);
-Console.WriteLine($"2. LoadScene(\"Level1\", fade out, fade in) while paused: timeScale {Time.timeScale}");
+Console.WriteLine($"LoadScene(\"Level1\", fade out, fade in) while paused: timeScale {Time.timeScale}");
 string stage = "";
 RunUntil(() => SceneName() == "Level1" && !fade.enabled, seconds =>
 {
@@ -53,20 +53,20 @@ RunUntil(() => SceneName() == "Level2");
 Console.WriteLine($"   LoadScene(\"Level2\", fade in only): on arrival overlay {(fade.enabled ? "on" : "off")}, alpha {fade.color.a:0.##}");
 Console.WriteLine($"   then clear and off after {RunUntil(() => !fade.enabled):0.00} s, alpha {fade.color.a:0.##}");
 
-// 3. Game speed.
+// Game speed.
 GameManager.SetGameSpeed(0.5f);
-Console.WriteLine($"3. SetGameSpeed(0.5): timeScale {Time.timeScale}, fixedDeltaTime {Time.fixedDeltaTime:0.####}");
+Console.WriteLine($"SetGameSpeed(0.5): timeScale {Time.timeScale}, fixedDeltaTime {Time.fixedDeltaTime:0.####}");
 GameManager.SetGameSpeed(1);
 
-// 4. Overlays.
+// Overlays.
 GameManager.ToggleOverlayTalking();
 GameManager.ToggleOverlayFadeout();
-Console.WriteLine($"4. Overlays toggled: talking {(talking.enabled ? "on" : "off")} {Text(talking.color)}, fade {(fade.enabled ? "on" : "off")} {Text(fade.color)}");
+Console.WriteLine($"Overlays toggled: talking {(talking.enabled ? "on" : "off")} {Text(talking.color)}, fade {(fade.enabled ? "on" : "off")} {Text(fade.color)}");
 GameManager.ToggleOverlayTalking();
 GameManager.ToggleOverlayFadeout();
 Console.WriteLine($"   toggled again: talking {(talking.enabled ? "on" : "off")}, fade {(fade.enabled ? "on" : "off")}");
 
-// 5. Volume, from the options' sliders.
+// Volume, from the options' sliders.
 Slider volumeSlider = new GameObject("Volume").AddComponent<Slider>();
 volumeSlider.value = 0.5f;
 GameManager.SetVolumeSound(volumeSlider);
@@ -74,21 +74,21 @@ volumeSlider.value = 1;
 GameManager.SetVolumeMusic(volumeSlider);
 manager.instances.audioMixer.GetFloat("VolumeSound", out float sound);
 manager.instances.audioMixer.GetFloat("VolumeMusic", out float music);
-Console.WriteLine($"5. Volume: sound slider {GameManager.GetVolumeSound()} -> {sound:0.##} dB, music slider {GameManager.GetVolumeMusic()} -> {music:0.##} dB");
+Console.WriteLine($"Volume: sound slider {GameManager.GetVolumeSound()} -> {sound:0.##} dB, music slider {GameManager.GetVolumeMusic()} -> {music:0.##} dB");
 
-// 6. Tweens: a sprite turns red over a second after half a second; an image's red turn is replaced by blue.
+// Tweens: a sprite turns red over a second after half a second; an image's red turn is replaced by blue.
 SpriteRenderer sprite = new GameObject("Sprite").AddComponent<SpriteRenderer>();
 Image image = new GameObject("Image").AddComponent<Image>();
 GameManager.SetColor(sprite, new Color(1, 0, 0, 1), 1, 0.5f);
 GameManager.SetAlpha(sprite, 0.5f, 1, 0.5f);
 GameManager.SetColor(image, new Color(1, 0, 0, 1), 2);
 RunFor(1);
-Console.WriteLine($"6. Tweens: sprite halfway {Text(sprite.color)}");
+Console.WriteLine($"Tweens: sprite halfway {Text(sprite.color)}");
 GameManager.SetColor(image, new Color(0, 0, 1, 1), 0.5f);
 RunFor(2);
 Console.WriteLine($"   sprite at the end {Text(sprite.color)}; image after a second tween replaced the first {Text(image.color)}");
 
-// 8. TextBar: a CanvasGroup and an Image on the bar, the text a child.
+// TextBar: a CanvasGroup and an Image on the bar, the text a child.
 GameObject textBarObject = new GameObject("TextBar");
 CanvasGroup textBarGroup = textBarObject.AddComponent<CanvasGroup>();
 Image textBarBackground = textBarObject.AddComponent<Image>();
@@ -103,10 +103,10 @@ textBar.SetGradient(new VertexGradient { topLeft = Color.black, topRight = Color
 textBar.SetBackgroundColor(new Color(0, 0, 1, 1));
 textBar.SetAlpha(0.25f, 0.5f);
 RunFor(0.6f);
-Console.WriteLine($"8. TextBar: \"{barText.text}\" {Text(barText.color)}, gradient top {Text(barText.colorGradient.topLeft)} bottom {Text(barText.colorGradient.bottomLeft)}, "
+Console.WriteLine($"TextBar: \"{barText.text}\" {Text(barText.color)}, gradient top {Text(barText.colorGradient.topLeft)} bottom {Text(barText.colorGradient.bottomLeft)}, "
     + $"background {Text(textBarBackground.color)}, bar alpha {textBarGroup.alpha:0.##}");
 
-// 9. SliderBar: a Slider, label and value texts as children, end images and sprites set while inactive.
+// SliderBar: a Slider, label and value texts as children, end images and sprites set while inactive.
 GameObject sliderBarObject = new GameObject("SliderBar");
 sliderBarObject.SetActive(false);
 sliderBarObject.AddComponent<Slider>();
@@ -128,7 +128,7 @@ sliderBar.tweakables = new SliderBar.Tweakables
 sliderBarObject.SetActive(true);
 TextMeshProUGUI[] sliderTexts = sliderBar.GetComponentsInChildren<TextMeshProUGUI>();
 sliderBar.SetLabelText("Music");
-Console.Write($"9. SliderBar \"{sliderTexts[0].text}\":");
+Console.Write($"SliderBar \"{sliderTexts[0].text}\":");
 foreach ((string call, Action act) in new (string, Action)[] { ("SetValue(0.456)", () => sliderBar.SetValue(0.456f)), ("SetMin()", sliderBar.SetMin), ("SetMax()", sliderBar.SetMax), ("SetValue(5)", () => sliderBar.SetValue(5)) })
 {
     act();
@@ -137,7 +137,7 @@ foreach ((string call, Action act) in new (string, Action)[] { ("SetValue(0.456)
 }
 Console.WriteLine();
 
-// 10. FileFolder: the player presses the folder's Button, which acts only while it is enabled.
+// FileFolder: the player presses the folder's Button, which acts only while it is enabled.
 GameObject folderObject = new GameObject("Folder");
 folderObject.transform.position = new Vector3(0, 1, 0);
 Canvas folderCanvas = folderObject.AddComponent<Canvas>();
@@ -152,10 +152,10 @@ foreach (string move in new[] { "opened", "closed" })
         folder.ToggleFileState();
     }
     float seconds = RunUntil(() => folderButton.enabled);
-    Console.WriteLine($"10. Folder {move} (began at y 1) in {seconds:0.00} s: y {folderObject.transform.position.y:0.##}, sorting order {folderCanvas.sortingOrder}");
+    Console.WriteLine($"Folder {move} (began at y 1) in {seconds:0.00} s: y {folderObject.transform.position.y:0.##}, sorting order {folderCanvas.sortingOrder}");
 }
 
-// 11. Conveyor: two bodyparts jam both of its colliders.
+// Conveyor: two bodyparts jam both of its colliders.
 const int bodypartLayer = 8;
 new GameObject("LevelManager").AddComponent<LevelManager>().instances.gameOverSceneName = "GameOver";
 GameObject conveyor = new GameObject("Conveyor");
@@ -171,12 +171,12 @@ for (int i = 0; i < belt.Length; i++)
     conveyor.SendMessage("OnTriggerEnter2D", partCollider);
 }
 float jam = RunUntil(() => fade.enabled);
-Console.WriteLine($"11. Conveyor jammed: game over after {jam:0.00} s (delay {gameOverCollider.tweakables.gameOverDelayInSeconds} s)");
+Console.WriteLine($"Conveyor jammed: game over after {jam:0.00} s (delay {gameOverCollider.tweakables.gameOverDelayInSeconds} s)");
 RunUntil(() => SceneName() == "GameOver" && !fade.enabled);
-Console.WriteLine($"    active scene after the fades: {SceneName()}");
+Console.WriteLine($"   active scene after the fades: {SceneName()}");
 
-// 7. Exit.
-Application.quitting += () => Console.WriteLine("7. ExitGame: the application quit");
+// Exit.
+Application.quitting += () => Console.WriteLine("ExitGame: the application quit");
 GameManager.ExitGame();
 
 static void RunFor(float seconds)
